@@ -1,0 +1,13 @@
+namespace CompanionApp
+{
+    /// <summary>
+    /// Holds no clock state.
+    /// </summary>
+    public class ClockModel : IModel
+    {
+        public ClockModel()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,64 @@
+namespace OSX
+{
+    using CompanionApp;
+	using AppKit;
+    using CoreGraphics;
+
+    public class ViewFactoryOSX : IViewFactory
+    {
+        private IRootView LoadScreenViewFromStoryboard(string name)
+        {
+            // Assumes the first window is the main one; the new screen takes over its size.
+            CGSize size = NSApplication.SharedApplication.Windows[0].Frame.Size;
+            
+
+            var orig = NSApplication.SharedApplication.Windows[0].ContentViewController;
+            var newController = orig.Storyboard.InstantiateControllerWithIdentifier(name) as NSViewController;
+
+            newController.View.SetFrameSize(size);
+            // Replacing the content view controller swaps the whole screen; the old controller is
+            // then detached.
+            orig.View.Window.ContentViewController = newController;
+            orig.RemoveFromParentViewController();
+
+            return newController as IRootView;
+        }
+
+        IRootView IViewFactory.CreateView(RootViewType type)
+        {
+            IRootView root = null;
+
+            switch (type)
+            {
+                case RootViewType.Authentication:
+                    root = LoadScreenViewFromStoryboard("AuthenticationView");
+                    break;
+                case RootViewType.Dashboard:
+                    // The Dashboard type loads the "TestView" scene and Productive loads
+                    // "DashboardView".
+                    root = LoadScreenViewFromStoryboard("TestView");
+                    break;
+                case RootViewType.Productive:
+                    root = LoadScreenViewFromStoryboard("DashboardView");
+                    break;
+                case RootViewType.ServerSelction:
+                    root = LoadScreenViewFromStoryboard("ServerListView");
+                    break;
+                case RootViewType.WaitingForWSServer:
+                    root = LoadScreenViewFromStoryboard("WSServerWaitView");
+                    break;
+                default:
+                    break;
+            }
+
+            if (root != null)
+            {
+                // Only a view that actually loaded is passed to the platform; unknown types return
+                // null.
+                CompanionApp.CompanionApp.Get().Platform.SetView(root);
+            }
+            return root;
+        }
+
+    }
+}
