@@ -2,7 +2,7 @@ using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Net.Http.Headers;
-using MCAPI;
+using static CompanionApp.MCAPI;
 
 using Newtonsoft.Json;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using MCAPI;
+using static CompanionApp.MCAPI;
 using Newtonsoft.Json;
 
 namespace CompanionApp

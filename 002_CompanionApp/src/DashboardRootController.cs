@@ -178,12 +178,12 @@ namespace CompanionApp
             // connect. Other roles leave the dashboard open.
             switch(((ClassroomMode)app).Credentials.Role)
             {
-                case RoleChecker.Role.New:
+                case RoleChecker.Role.Unknown:
                     {
                         app.ReplaceController(new WSServerWaitRootController());
                     }
                     break;
-                case RoleChecker.Role.Learner:
+                case RoleChecker.Role.Student:
                 case RoleChecker.Role.Teacher:
                     {
                         app.ReplaceController(new ServerListRootController(false));

@@ -21,7 +21,7 @@ namespace CompanionApp
 		/// Only queues the message with its priority and minimum delay; sending happens later,
 		/// through the queue.
 		/// </summary>
-		public static void Send(MCMessage request, MCRequestPriority priority, float minDelay = 0f, MCRequestHandler.ShouldSendRequestCallback callback = null)
+		public static void Send(MCMessage request, MCRequestPriority priority = MCRequestPriority.Medium, float minDelay = 0f, MCRequestHandler.ShouldSendRequestCallback callback = null)
 		{
 			CompanionApp.Get().Requests.AddToQueue(request, priority, minDelay, callback);
 		}

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CompanionApp.MCJson;
-using Utilities;
+using static CompanionApp.Utilities;
 
 namespace CompanionApp
 {
@@ -330,7 +330,7 @@ namespace CompanionApp
 		/// </summary>
 		public void ParseMessageFormatCodes(TextParser.FontFormat defaultFormat, ColorVal defaultColor)
 		{
-			ParsedTextList = TextParser.ParseText(Message, defaultFormat, defaultColor);
+			ParsedTextList = Utilities.TextParser.ParseText(Message, defaultFormat, defaultColor);
 		}
 	}
 
@@ -430,6 +430,32 @@ namespace CompanionApp
 			X = inx;
 			Y = iny;
 			Z = inz;
+		}
+	}
+
+	/// <summary>
+	/// A block's whole coordinates; written "x y z" as command arguments.
+	/// </summary>
+	public struct BlockPos
+	{
+		public int X { get; set; }
+		public int Y { get; set; }
+		public int Z { get; set; }
+
+		public BlockPos(int inx, int iny, int inz)
+		{
+			X = inx;
+			Y = iny;
+			Z = inz;
+		}
+
+		public BlockPos(Vec3 pos) : this((int)Math.Floor(pos.X), (int)Math.Floor(pos.Y), (int)Math.Floor(pos.Z))
+		{
+		}
+
+		public override string ToString()
+		{
+			return $"{X} {Y} {Z}";
 		}
 	}
 

@@ -1,4 +1,4 @@
-using MCAPI;
+using static CompanionApp.MCAPI;
 
 namespace CompanionApp
 {

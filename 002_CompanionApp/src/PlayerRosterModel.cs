@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using MCAPI;
+using static CompanionApp.MCAPI;
 
 namespace CompanionApp
 {

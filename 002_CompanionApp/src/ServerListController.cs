@@ -1,4 +1,4 @@
-using MCAPI;
+using static CompanionApp.MCAPI;
 using System;
 using System.Net;
 using System.Threading;

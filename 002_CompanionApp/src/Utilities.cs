@@ -8,7 +8,7 @@ namespace CompanionApp
     /// </summary>
     public static class Utilities
     {
-        public static string StringTruncate(string str, int maxLength)
+        public static string StringTruncate(this string str, int maxLength)
         {
             // A string exactly maxLength long goes through Substring and comes back unchanged; a
             // null string throws.

@@ -147,6 +147,13 @@ namespace CompanionApp.MCJson
     }
 
     /// <summary>
+    /// Base of every message that crosses the websocket, in either direction.
+    /// </summary>
+    public abstract class MCObject
+    {
+    }
+
+    /// <summary>
     /// Contains a websocket command with header and body sections. Sent to server to request new information.
     /// </summary>
     public class MCRequest : MCObject
