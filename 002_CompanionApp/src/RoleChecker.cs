@@ -87,7 +87,9 @@ namespace CompanionApp
 #pragma warning restore CS0649
         }
 
-        private readonly string sMUTSUrl = SharedConstants.Production ? "https://login.minecrafteduservices.com/ " : "https://login.staging.minecrafteduservices.com/";
+        // COMPANION_SIGNIN_URL points the sign-in service at another address, such as a test one.
+        private readonly string sMUTSUrl = Environment.GetEnvironmentVariable("COMPANION_SIGNIN_URL") ??
+            (SharedConstants.Production ? "https://login.minecrafteduservices.com/ " : "https://login.staging.minecrafteduservices.com/");
 
 
         /// <summary>

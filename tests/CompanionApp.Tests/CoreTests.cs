@@ -38,9 +38,10 @@ namespace CompanionApp.Tests
         [Fact]
         public async Task TimeRequestGoesOutAndItsReplyReachesTheSubscriber()
         {
-            using (var platform = new TestPlatform())
+            using (var harness = new Harness(adSucceeds: false))
             {
-                var app = TestApp.Start(platform, new TestAuthenticator { Succeed = false });
+                var app = harness.Start();
+                var platform = harness.Platform;
                 Assert.IsType<AuthView>(platform.CurrentView);
 
                 var subscriber = platform.OnMain(() => new MCAPISubscriber(app.API, platform.DebugLog));
@@ -67,9 +68,10 @@ namespace CompanionApp.Tests
         [Fact]
         public async Task TelemetryEventReachesItsDelegateAndPlayersChanged()
         {
-            using (var platform = new TestPlatform())
+            using (var harness = new Harness(adSucceeds: false))
             {
-                var app = TestApp.Start(platform, new TestAuthenticator { Succeed = false });
+                var app = harness.Start();
+                var platform = harness.Platform;
                 var subscriber = platform.OnMain(() => new MCAPISubscriber(app.API, platform.DebugLog));
                 var joined = new BlockingCollection<Player>();
                 int changed = 0;
@@ -91,7 +93,7 @@ namespace CompanionApp.Tests
                     Assert.True(joined.TryTake(out var player, 10000));
                     Assert.Equal("Alex", player.Name);
                     Assert.Equal("16711680", player.Color);
-                    Assert.True(TestApp.Eventually(() => changed == 1));
+                    Assert.True(Harness.Eventually(() => changed == 1));
                 }
             }
         }

@@ -325,17 +325,50 @@ namespace CompanionApp.Tests
 
 namespace CompanionApp.Tests
 {
-    public static class TestApp
+    /// <summary>
+    /// One app on its own test platform, started as AppDelegate starts it and uninitialised at
+    /// the end, with the stand-in sign-in service set up for it.
+    /// </summary>
+    public class Harness : IDisposable
     {
-        /// <summary>
-        /// Starts the app as AppDelegate does: registered first, then Init on the main thread.
-        /// </summary>
-        public static ClassroomMode Start(TestPlatform platform, IADAuthenticator authenticator)
+        public TestPlatform Platform { get; } = new TestPlatform();
+        public TestAuthenticator Authenticator { get; } = new TestAuthenticator();
+        public ClassroomMode App { get; private set; }
+
+        public Harness(string identityToken = "", bool adSucceeds = true)
         {
-            var app = new ClassroomMode(platform, authenticator);
-            CompanionApp.Set(app);
-            platform.OnMain(app.Init);
-            return app;
+            Services.StartSignIn();
+            Authenticator.IdentityToken = identityToken;
+            Authenticator.Succeed = adSucceeds;
+        }
+
+        public ClassroomMode Start()
+        {
+            App = new ClassroomMode(Platform, Authenticator);
+            CompanionApp.Set(App);
+            Platform.OnMain(App.Init);
+            return App;
+        }
+
+        public T View<T>() where T : class
+        {
+            T view = null;
+            Eventually(() => (view = Platform.CurrentView as T) != null);
+            return view ?? throw new Exception("no " + typeof(T).Name + " shown; log:\n" + string.Join("\n", Platform.Log));
+        }
+
+        public void Dispose()
+        {
+            if (App != null)
+            {
+                // The screens beneath are initialised again as the stack pops; a failing login
+                // keeps them idle.
+                Authenticator.Succeed = false;
+                var done = new ManualResetEventSlim();
+                Platform.OnMain(() => App.UnInit(done.Set));
+                done.Wait(TimeSpan.FromSeconds(10));
+            }
+            Platform.Dispose();
         }
 
         public static bool Eventually(Func<bool> condition, int timeoutMs = 15000)
@@ -348,6 +381,36 @@ namespace CompanionApp.Tests
                 Thread.Sleep(50);
             }
             return condition();
+        }
+    }
+
+    /// <summary>
+    /// The stand-ins the tests run against, started once for the test run.
+    /// </summary>
+    public static class Services
+    {
+        static LoginService.SignInService sSignIn;
+
+        public static void StartSignIn()
+        {
+            lock (typeof(Services))
+            {
+                if (sSignIn != null)
+                    return;
+                var users = Path.GetTempFileName();
+                File.WriteAllLines(users, new[]
+                {
+                    "teacher-token teacher tenant-1 11111111-1111-1111-1111-111111111111",
+                    "student-token student tenant-1 22222222-2222-2222-2222-222222222222",
+                    "guest-token guest tenant-1 33333333-3333-3333-3333-333333333333",
+                });
+                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                sSignIn = new LoginService.SignInService(users, "http://127.0.0.1:" + port + "/") { Log = s => { } };
+                Environment.SetEnvironmentVariable("COMPANION_SIGNIN_URL", sSignIn.Url);
+            }
         }
     }
 }
