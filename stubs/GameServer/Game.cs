@@ -50,6 +50,7 @@ namespace GameServer
         public bool Encrypted { get { return mCrypto != null; } }
         public string LastRoleToken { get; private set; }
         public int ConnectRequests { get; private set; }
+        public int EncryptedMessages { get; private set; }
 
         private readonly ulong mGuid = (ulong)new Random().Next() << 16;
         private readonly UdpClient mUdp;
@@ -126,14 +127,23 @@ namespace GameServer
                 mUdp.Send(failure.ToArray(), failure.Count, from);
                 return;
             }
-            if (mSocket != null)
-                return;   // the app repeats its request until this one connects
+            if (mSocket == null)   // the app repeats its request until this one connects
+                Connect(address.Replace('|', ':'));
+        }
 
-            var parts = address.Split('|');
-            mSocket = new ClientWebSocket();
-            mSocket.Options.AddSubProtocol("com.microsoft.minecraft.wsencrypt");
-            var socket = mSocket;
-            Task.Run(() => RunSession(socket, new Uri("ws://" + parts[0] + ":" + parts[1])));
+        /// <summary>Connects to the app's websocket at IP:PORT, as the game's /connect does.</summary>
+        public void Connect(string endpoint)
+        {
+            var socket = new ClientWebSocket();
+            socket.Options.AddSubProtocol("com.microsoft.minecraft.wsencrypt");
+            mSocket = socket;
+            Task.Run(() => RunSession(socket, new Uri("ws://" + endpoint)));
+        }
+
+        /// <summary>Drops the connection without a close handshake.</summary>
+        public void Drop()
+        {
+            mSocket?.Abort();
         }
         #endregion
 
@@ -160,9 +170,14 @@ namespace GameServer
                         await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
                         break;
                     }
-                    string text = result.MessageType == WebSocketMessageType.Binary && mCrypto != null
-                        ? mCrypto.Decrypt(message.ToArray())
-                        : Encoding.UTF8.GetString(message.ToArray());
+                    string text;
+                    if (result.MessageType == WebSocketMessageType.Binary && mCrypto != null)
+                    {
+                        text = mCrypto.Decrypt(message.ToArray());
+                        EncryptedMessages++;
+                    }
+                    else
+                        text = Encoding.UTF8.GetString(message.ToArray());
                     await Handle(JObject.Parse(text));
                 }
             }
@@ -174,8 +189,11 @@ namespace GameServer
             {
                 Log("disconnected");
                 lock (mSubscribed) mSubscribed.Clear();
-                mCrypto = null;
-                mSocket = null;
+                if (mSocket == socket)
+                {
+                    mCrypto = null;
+                    mSocket = null;
+                }
                 socket.Dispose();
             }
         }
@@ -575,7 +593,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// join NAME, leave NAME, chat NAME TEXT, build X Z BLOCKS, end, cheats on|off, op on|off.
+        /// join NAME, leave NAME, chat NAME TEXT, build X Z BLOCKS, end, cheats on|off, op on|off,
+        /// connect IP:PORT, drop.
         /// </summary>
         public void RunConsoleLine(string line)
         {
@@ -592,6 +611,8 @@ namespace GameServer
                     Build(int.Parse(xyz[1]), int.Parse(xyz[2]), int.Parse(xyz[3]));
                     break;
                 case "end": EndRound(); break;
+                case "connect": Connect(args[1]); break;
+                case "drop": Drop(); break;
                 case "cheats": CheatsOff = args[1] == "off"; break;
                 case "op": NotOperator = args[1] == "off"; break;
                 default: Log("unknown console command: " + line); break;

@@ -5,7 +5,7 @@
 //   --tenant T        tenant id (tenant-1)       --no-clientinfo geteduclientinfo fails
 //   --players A,B     players in the world at start
 // Then each console line is a game action: join NAME, leave NAME, chat NAME TEXT,
-// build X Z BLOCKS, end, cheats on|off, op on|off.
+// build X Z BLOCKS, end, cheats on|off, op on|off, connect IP:PORT (the game's /connect), drop.
 using System;
 using System.Globalization;
 

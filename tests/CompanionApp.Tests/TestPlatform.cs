@@ -391,6 +391,14 @@ namespace CompanionApp.Tests
     {
         static LoginService.SignInService sSignIn;
 
+        /// <summary>The app keeps its saved servers under the user's config folder: a test one.</summary>
+        public static readonly string ConfigDir = Path.Combine(Path.GetTempPath(), "companion-config-" + Guid.NewGuid().ToString("N"));
+
+        static Services()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigDir);
+        }
+
         public static void StartSignIn()
         {
             lock (typeof(Services))
