@@ -100,4 +100,26 @@ namespace AdalBinding {
 		[Export ("protocolCode")]
 		string ProtocolCode { get; }
 	}
+
+	/// <summary>
+	/// Binding for the native context that acquires tokens from one authority. Instances come
+	/// from the static factory; a null return means the authority was rejected and the out error
+	/// says why.
+	/// </summary>
+	[BaseType (typeof (NSObject))]
+	interface ADAuthenticationContext {
+		// +(ADAuthenticationContext * _Nullable)authenticationContextWithAuthority:(NSString * _Nonnull)authority error:(ADAuthenticationError * _Nullable * _Nullable)error;
+		[Static]
+		[Export ("authenticationContextWithAuthority:error:")]
+		[return: NullAllowed]
+		ADAuthenticationContext AuthenticationContextWithAuthority (string authority, out ADAuthenticationError error);
+
+		// -(void)acquireTokenWithResource:(NSString * _Nonnull)resource clientId:(NSString * _Nonnull)clientId redirectUri:(NSURL * _Nonnull)redirectUri promptBehavior:(ADPromptBehavior)promptBehavior userId:(NSString * _Nullable)userId extraQueryParameters:(NSString * _Nullable)queryParams completionBlock:(ADAuthenticationCallback _Nonnull)completionBlock;
+		[Export ("acquireTokenWithResource:clientId:redirectUri:promptBehavior:userId:extraQueryParameters:completionBlock:")]
+		void AcquireTokenWithResource (string resource, string clientId, NSUrl redirectUri, ADPromptBehavior promptBehavior, [NullAllowed] string userId, [NullAllowed] string queryParams, ADAuthenticationCallback completionBlock);
+
+		// -(void)acquireTokenSilentWithResource:(NSString * _Nonnull)resource clientId:(NSString * _Nonnull)clientId redirectUri:(NSURL * _Nonnull)redirectUri completionBlock:(ADAuthenticationCallback _Nonnull)completionBlock;
+		[Export ("acquireTokenSilentWithResource:clientId:redirectUri:completionBlock:")]
+		void AcquireTokenSilentWithResource (string resource, string clientId, NSUrl redirectUri, ADAuthenticationCallback completionBlock);
+	}
 }

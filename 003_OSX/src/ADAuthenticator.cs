@@ -31,7 +31,7 @@ namespace OSX
 			}
 
 			// Always prompts, so every call shows the sign-in UI even with cached credentials.
-			context.AcquireTokenWithResource (resource, clientId, redirectUri, ADPromptBehavior.Always, "", "", result => {
+			context.AcquireTokenWithResource (resource, clientId, redirectUri, ADPromptBehavior.PromptAlways, "", "", result => {
 				if (result.Status == ADAuthenticationResultStatus.Succeeded) {
 					var accessToken = result.AccessToken;
 					var idToken = result.TokenCacheItem.UserInformation.RawIdToken;

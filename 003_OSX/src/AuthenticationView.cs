@@ -63,7 +63,7 @@ namespace OSX
 
             // The button is hidden while a login or token refresh is running so it cannot be
             // clicked twice.
-            if (status == AuthenticationViewController.LoginStatus.LoggingIn || status == AuthenticationViewController.LoginStatus.UpdatingToken)
+            if (status == AuthenticationViewController.LoginStatus.LoginAD || status == AuthenticationViewController.LoginStatus.LoginMuts)
                 shouldShow = false;
 
             this.LoginButton.Enabled = shouldShow;

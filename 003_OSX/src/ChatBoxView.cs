@@ -2,7 +2,7 @@ using System;
 using AppKit;
 using Foundation;
 using CompanionApp;
-using CompanionApp.TextParser;
+using static CompanionApp.TextParser;
 
 namespace OSX
 {
@@ -62,7 +62,7 @@ namespace OSX
                         // variant of the chat font.
                         nsMessage.AddAttribute(NSStringAttributeKey.Font, NSFont.BoldSystemFontOfSize(12), nsRange);
                         break;
-                    case FontFormat.Strikethrough:
+                    case FontFormat.StrikeThrough:
                         nsMessage.AddAttribute(NSStringAttributeKey.StrikethroughStyle, NSNumber.FromInt32(1), nsRange);
                         break;
                     case FontFormat.Underline:

@@ -109,14 +109,14 @@ namespace OSX
 			// Must be set before AddSetting, because each row is placed from this value and then
 			// moves it down.
 			currentRowY = panelHeightInInterfaceBuilder;
-			AddSetting(MCGameRule.gamerule_pauseGameGlobal,   "icon_globalpause",         Loc.rules_globalpause);
-			AddSetting(MCGameRule.gamerule_chatGlobalMute,    "icon_chat",                Loc.rules_globalmute);
-			AddSetting(MCGameRule.gamerule_doWeatherCycle,    "icon_weather",             Loc.rules_clearweather);
-			AddSetting(MCGameRule.gamerule_doMobSpawning,     "icon_peaceful",            Loc.rules_allowmobs);
-			AddSetting(MCGameRule.gamerule_doTileDrops,       "icon_tnt",                 Loc.rules_allowdestructiveobjects);
-			AddSetting(MCGameRule.gamerule_naturalRegeneration, "icon_damage",            Loc.rules_playerdamage);
-			AddSetting(MCGameRule.gamerule_immutableWorld,    "icon_immutableworld",      Loc.rules_immutableworld);
-			AddSetting(MCGameRule.gmaerule_pvp,               "pvp",                      Loc.rules_pvp);
+			AddSetting(MCGameRule.GlobalPause, "icon_globalpause",         Loc.rules_globalpause);
+			AddSetting(MCGameRule.GlobalMute, "icon_chat",                Loc.rules_globalmute);
+			AddSetting(MCGameRule.ClearWeather, "icon_weather",             Loc.rules_clearweather);
+			AddSetting(MCGameRule.AllowMobs, "icon_peaceful",            Loc.rules_allowmobs);
+			AddSetting(MCGameRule.AllowDestructiveObjects, "icon_tnt",                 Loc.rules_allowdestructiveobjects);
+			AddSetting(MCGameRule.PlayerDamage, "icon_damage",            Loc.rules_playerdamage);
+			AddSetting(MCGameRule.ImmutableWorld, "icon_immutableworld",      Loc.rules_immutableworld);
+			AddSetting(MCGameRule.Pvp, "pvp",                      Loc.rules_pvp);
 			SizeToFit();
 		}
 

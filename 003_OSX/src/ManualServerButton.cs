@@ -3,9 +3,6 @@ using AppKit;
 using CoreAnimation;
 using CoreGraphics;
 using Foundation;
-using Valralor;
-using CompanionApp;
-using AdalBinding;
 
 namespace OSX {
 	// We extend the ServerListButton class, because we want this to look and act like those

@@ -1,18 +1,10 @@
 using System;
 using CompanionApp;
-using CompanionApp.MapModel;
+using static CompanionApp.MapModel;
 using AppKit;
 using Foundation;
 using System.Collections.Generic;
-using CompanionApp.ServerFinder;
-using CompanionApp.ServerListController;
 using CoreGraphics;
-using CompanionApp.ServerListModel;
-using CompanionApp.Properties;
-using CompanionApp.ExternalServersFile;
-using CompanionApp.ServerListItem;
-using System.Security.Policy;
-using CompanionApp.MapModel.ChatModel;
 
 
 namespace OSX

@@ -2,8 +2,6 @@ using System;
 using AppKit;
 using Foundation;
 using CoreGraphics;
-using CompanionApp;
-using CompanionApp.Resources;
 
 namespace OSX
 {

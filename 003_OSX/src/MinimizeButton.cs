@@ -2,7 +2,6 @@ using System;
 
 using Foundation;
 using AppKit;
-using CompanionApp;
 
 namespace OSX
 {

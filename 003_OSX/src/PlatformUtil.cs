@@ -2,7 +2,6 @@ using System;
 using AppKit;
 using Foundation;
 using CoreGraphics;
-using CompanionApp;
 
 namespace OSX
 {
@@ -26,6 +25,14 @@ namespace OSX
         {
             byte[] colorBytes = BitConverter.GetBytes(intColor);
             return NSColor.FromRgba(colorBytes[2]/255f, colorBytes[1]/255f, colorBytes[0]/255f, colorBytes[3]/255f);
+        }
+
+        /// <summary>
+        /// The core keeps player colours as the decimal text of that int.
+        /// </summary>
+        public static NSColor NSColorFromInt(string intColor)
+        {
+            return NSColorFromInt(int.Parse(intColor));
         }
 
         public static NSColor NSColorFromColorVal(CompanionApp.ColorVal colorVal)

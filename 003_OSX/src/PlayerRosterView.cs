@@ -3,10 +3,9 @@ using CompanionApp;
 using System.Collections.Generic;
 using Foundation;
 using AppKit;
-using CompanionApp.MapModel;
 using CoreGraphics;
 using System.Linq;
-using CompanionApp.PlayerRosterModel;
+using static CompanionApp.PlayerRosterModel;
 using CompanionApp.Properties;
 
 namespace OSX

@@ -4,7 +4,6 @@ using CoreAnimation;
 using CoreGraphics;
 using Foundation;
 using System.Drawing;
-using CompanionApp;
 
 namespace OSX {
 	/// <summary>

@@ -1,16 +1,15 @@
 using System;
 using AppKit;
 using CompanionApp;
-using CompanionApp.ServerFinder;
-using CompanionApp.ServerListController;
-using CompanionApp.ServerListModel;
+using static CompanionApp.ServerFinder;
+using static CompanionApp.ServerListController;
+using static CompanionApp.ServerListModel;
 using CoreGraphics;
 using Foundation;
 using System.Collections.Generic;
 using System.Linq;
 using CompanionApp.Properties;
-using CompanionApp.ExternalServersFile;
-using CompanionApp.ServerListItem;
+using static CompanionApp.ExternalServersFile;
 
 namespace OSX
 {
@@ -441,19 +440,19 @@ namespace OSX
 			{
 				// While searching, all buttons are disabled and the popup has no dismiss button;
 				// only an error status shows it again.
-				case ConnectStatus.Searching:
+				case ConnectStatus.Connecting:
 					connectionPopup.Hidden = false;
 					SetAllButtonsEnablement (this.View, false);
 					connectionPopupButton.Hidden = true;
 					break;
 				// Success hides the popup without re-enabling buttons.
-				case ConnectStatus.Success:
+				case ConnectStatus.Connected:
 					connectionPopup.Hidden = true;
 					break;
 				
-				case ConnectStatus.ErrorWrongProtocol:
-				case ConnectStatus.ErrorWrongVersion:
-				case ConnectStatus.ErrorWrongWorld:
+				case ConnectStatus.ThisOutOfDate:
+				case ConnectStatus.MinecraftOutOfDate:
+				case ConnectStatus.Rejected:
 					connectionPopupButton.Hidden = false;
 					connectionPopupButton.Enabled = true;
 					downloadLink.Hidden = false;

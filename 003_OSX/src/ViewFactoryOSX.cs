@@ -30,21 +30,21 @@ namespace OSX
 
             switch (type)
             {
-                case RootViewType.Authentication:
+                case RootViewType.AuthenticationRootView:
                     root = LoadScreenViewFromStoryboard("AuthenticationView");
                     break;
-                case RootViewType.Dashboard:
-                    // The Dashboard type loads the "TestView" scene and Productive loads
+                case RootViewType.TestRootView:
+                    // The test screen loads the "TestView" scene and the map screen loads
                     // "DashboardView".
                     root = LoadScreenViewFromStoryboard("TestView");
                     break;
-                case RootViewType.Productive:
+                case RootViewType.MapRootView:
                     root = LoadScreenViewFromStoryboard("DashboardView");
                     break;
-                case RootViewType.ServerSelction:
+                case RootViewType.ServerListRootView:
                     root = LoadScreenViewFromStoryboard("ServerListView");
                     break;
-                case RootViewType.WaitingForWSServer:
+                case RootViewType.WSServerWaitRootView:
                     root = LoadScreenViewFromStoryboard("WSServerWaitView");
                     break;
                 default:

@@ -33,7 +33,7 @@ namespace OSX
 		[Action ("OkClick:")]
 		void OkClick(NSObject sender)
 		{
-			((IWSServerWaitRootView)this).ShowConnectState (WSServerWaitRootController.ConnectState.Discovery, Loc.wait_status_notconnected);
+			((IWSServerWaitRootView)this).ShowConnectState (WSServerWaitRootController.ConnectState.Waiting, Loc.wait_status_notconnected);
 		}
 
 		public override void ViewDidLoad ()
@@ -93,18 +93,19 @@ namespace OSX
 
 			switch (state)
 			{
-				case WSServerWaitRootController.ConnectState.Discovery:
-					// Only the Discovery state shows the command text and copy button.
+				case WSServerWaitRootController.ConnectState.Waiting:
+					// Only the Waiting state shows the command text and copy button.
 					cText = mCommandText;
 					this.CopyButton.Hidden = false;
 					this.Textbox.Hidden = false;
 					this.ConnectionText.Hidden = false;
 					break;
-				case WSServerWaitRootController.ConnectState.Authorizing:
-				case WSServerWaitRootController.ConnectState.WaitingForLastMessage:
-				case WSServerWaitRootController.ConnectState.ConnectFailed:
-				case WSServerWaitRootController.ConnectState.ConnectCancel:
-				case WSServerWaitRootController.ConnectState.ConnectNoWSServer:
+				case WSServerWaitRootController.ConnectState.CheckingTenancy:
+				case WSServerWaitRootController.ConnectState.NotConnectedHost:
+				case WSServerWaitRootController.ConnectState.Rejected:
+				case WSServerWaitRootController.ConnectState.ThisOutOfDate:
+				case WSServerWaitRootController.ConnectState.MinecraftOutOfDate:
+				case WSServerWaitRootController.ConnectState.FailedGetInfo:
 					this.OkButton.Hidden = false;
 					this.OkButtonText.Hidden = false;
 					break;
@@ -113,10 +114,10 @@ namespace OSX
 			}
 
 			this.DownloadLink.Hidden = true;
-			// The download link appears only for the failure, cancel and no-server states.
-			if (state == WSServerWaitRootController.ConnectState.ConnectFailed
-				|| state == WSServerWaitRootController.ConnectState.ConnectCancel
-				|| state == WSServerWaitRootController.ConnectState.ConnectNoWSServer)
+			// The download link appears only for the refused and out-of-date states.
+			if (state == WSServerWaitRootController.ConnectState.Rejected
+				|| state == WSServerWaitRootController.ConnectState.ThisOutOfDate
+				|| state == WSServerWaitRootController.ConnectState.MinecraftOutOfDate)
 			{
 				this.DownloadLink.Hidden = false;
 			}

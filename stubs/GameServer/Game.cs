@@ -51,6 +51,8 @@ namespace GameServer
         public string LastRoleToken { get; private set; }
         public int ConnectRequests { get; private set; }
         public int EncryptedMessages { get; private set; }
+        /// <summary>Every command line the app sent, in order.</summary>
+        public System.Collections.Concurrent.ConcurrentQueue<string> CommandLines { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
 
         private readonly ulong mGuid = (ulong)new Random().Next() << 16;
         private readonly UdpClient mUdp;
@@ -244,9 +246,10 @@ namespace GameServer
             var events = new List<Action>();
             string replyPurpose = "commandResponse";
             bool closeAfter = false;
+            CommandLines.Enqueue(commandLine);
             try
             {
-                if (CheatsOff)
+                if (CheatsOff && commandLine != "closewebsocket")
                     throw new CommandException(CheatsDisabled, "Cheats are not enabled in this world.");
                 if (commandLine.StartsWith("enableencryption"))
                 {

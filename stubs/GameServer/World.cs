@@ -10,7 +10,7 @@ namespace GameServer
     {
         public string Name;
         public string Id;
-        public string Color;   // hex, as the game writes it
+        public string Color;   // hex AARRGGBB, as the game writes it
         public float X, Y, Z;
         public float YRot;
         public int Dimension;
@@ -21,7 +21,7 @@ namespace GameServer
     public class World
     {
         public const int SeaLevel = 62;
-        static readonly string[] sColors = { "ff5555", "55ff55", "5555ff", "ffff55", "ff55ff", "55ffff" };
+        static readonly string[] sColors = { "ffff5555", "ff55ff55", "ff5555ff", "ffffff55", "ffff55ff", "ff55ffff" };
 
         public List<GamePlayer> Players { get; } = new List<GamePlayer>();
         public int MaxPlayers { get; set; } = 30;

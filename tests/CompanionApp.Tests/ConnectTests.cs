@@ -23,9 +23,6 @@ namespace CompanionApp.Tests
 
         static ServerListView ServerList(Harness harness)
         {
-            var saved = Path.Combine(CompanionApp.Appdata, "external_servers.txt");
-            if (File.Exists(saved))
-                File.Delete(saved);
             harness.Start();
             return harness.View<ServerListRootView>().List;
         }

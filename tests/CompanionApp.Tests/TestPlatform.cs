@@ -257,8 +257,9 @@ namespace CompanionApp.Tests
         public void ResetMap() { Resets++; Chunks.Clear(); }
         public void RegisterOnRosterDrop(Action<string> onRosterDrop) { RosterDrop = onRosterDrop; }
         public void SetModel(IModel model) { Model = (MapModel)model; }
+        public bool Uninitialized;
         public void Initialize() { }
-        public void Uninit() { }
+        public void Uninit() { Uninitialized = true; }
         public void RegisterTeleportAllCallback(Action teleportAll) { TeleportAll = teleportAll; }
         public void PanToPlayer(string playerID) { }
     }
@@ -344,6 +345,10 @@ namespace CompanionApp.Tests
 
         public ClassroomMode Start()
         {
+            // Each test starts with no saved servers.
+            var saved = Path.Combine(CompanionApp.Appdata, "external_servers.txt");
+            if (File.Exists(saved))
+                File.Delete(saved);
             App = new ClassroomMode(Platform, Authenticator);
             CompanionApp.Set(App);
             Platform.OnMain(App.Init);
@@ -354,12 +359,13 @@ namespace CompanionApp.Tests
         {
             T view = null;
             Eventually(() => (view = Platform.CurrentView as T) != null);
-            return view ?? throw new Exception("no " + typeof(T).Name + " shown; log:\n" + string.Join("\n", Platform.Log));
+            Platform.OnMain(() => 0);   // the Init that made the view has finished
+            return view ?? throw new Exception("no " + typeof(T).Name + " shown but " + Platform.CurrentView + "; log:\n" + string.Join("\n", Platform.Log));
         }
 
         public void Dispose()
         {
-            if (App != null)
+            if (App != null && App.API != null)
             {
                 // The screens beneath are initialised again as the stack pops; a failing login
                 // keeps them idle.
