@@ -49,7 +49,6 @@ namespace GameServer
         public bool Connected { get { return mSocket != null && mSocket.State == WebSocketState.Open; } }
         public bool Encrypted { get { return mCrypto != null; } }
         public string LastRoleToken { get; private set; }
-        public int ConnectRequests { get; private set; }
         public int EncryptedMessages { get; private set; }
         /// <summary>Every command line the app sent, in order.</summary>
         public System.Collections.Concurrent.ConcurrentQueue<string> CommandLines { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
@@ -117,7 +116,6 @@ namespace GameServer
             const int addressStart = 1 + 16, addressSize = 45;
             if (data.Length < addressStart + addressSize)
                 return;
-            ConnectRequests++;
             string address = Encoding.ASCII.GetString(data, addressStart, addressSize).TrimEnd('\0');
             LastRoleToken = Encoding.ASCII.GetString(data, addressStart + addressSize, data.Length - addressStart - addressSize);
             Log("connect request: " + address + " token " + LastRoleToken);
@@ -137,7 +135,7 @@ namespace GameServer
         public void Connect(string endpoint)
         {
             var socket = new ClientWebSocket();
-            socket.Options.AddSubProtocol("com.microsoft.minecraft.wsencrypt");
+            socket.Options.AddSubProtocol("text");
             mSocket = socket;
             Task.Run(() => RunSession(socket, new Uri("ws://" + endpoint)));
         }
@@ -302,11 +300,6 @@ namespace GameServer
             public CommandException(int code, string message) : base(message) { Code = code; }
         }
 
-        static bool ParseBool(string s)
-        {
-            return bool.Parse(s);
-        }
-
         GamePlayer Player(string name)
         {
             return World.Find(name) ?? throw new CommandException(ExecutionFail, "No targets matched selector: " + name);
@@ -380,7 +373,7 @@ namespace GameServer
                     {
                         if (!World.Rules.ContainsKey(args[1]))
                             throw new CommandException(ExecutionFail, "Unknown game rule: " + args[1]);
-                        World.Rules[args[1]] = ParseBool(args[2]);
+                        World.Rules[args[1]] = bool.Parse(args[2]);
                         reply["statusMessage"] = "Game rule " + args[1] + " has been updated to " + args[2];
                         break;
                     }
@@ -390,18 +383,18 @@ namespace GameServer
                     reply["details"] = rules.ToString(Formatting.None);
                     break;
                 case "globalpause":
-                    if (args.Length > 1) World.Paused = ParseBool(args[1]);
+                    if (args.Length > 1) World.Paused = bool.Parse(args[1]);
                     reply["isPaused"] = World.Paused;
                     break;
                 case "immutableworld":
-                    if (args.Length > 1) World.Immutable = ParseBool(args[1]);
+                    if (args.Length > 1) World.Immutable = bool.Parse(args[1]);
                     reply["value"] = World.Immutable;
                     break;
                 case "ability":
                     var target = Player(args[1]);
                     if (args.Length == 4)
                     {
-                        bool on = ParseBool(args[3]);
+                        bool on = bool.Parse(args[3]);
                         if (args[2] == "mute") target.Muted = on;
                         else if (args[2] == "mayfly") target.MayFly = on;
                         else if (args[2] == "worldbuilder") target.WorldBuilder = on;
