@@ -451,6 +451,8 @@ namespace CompanionApp
                 // The request carries chunk coordinates, not block coordinates.
                 chunkRequest.chunkX = requestPos.Pos.X;
                 chunkRequest.chunkZ = requestPos.Pos.Z;
+                // The height may have changed since the request was queued.
+                chunkRequest.height = mCurrentHeight;
                 if (DebugDrawChunks)
                     AddDebugChunk(requestPos.Pos, chunk.State);
                 return true;
@@ -580,10 +582,11 @@ namespace CompanionApp
                 return false;
             }
             // Only chunks in the Empty or Loaded state are handed out; any other state means the
-            // chunk is already queued, sent or unloaded, so the entry is dropped from the queue
-            // and the next sorted one is tried.
+            // chunk is already queued, sent or unloaded, and no state means it was queued at
+            // another height, so the entry is dropped from the queue and the next sorted one is
+            // tried.
             request = chunkSortedRequests.First();
-            var requestState = mMapData[mCurrentHeight][request.Pos].State;
+            var requestState = ChunkAtCurrentHeight(request.Pos)?.State;
             int skippedRequests = 1;
             while (requestState != ChunkData.ChunkState.Loaded && requestState != ChunkData.ChunkState.Empty)
             {
@@ -594,7 +597,7 @@ namespace CompanionApp
                 if (chunkSortedRequests.Count <= skippedRequests)
                     return false;
                 request = chunkSortedRequests[skippedRequests++];
-                requestState = mMapData[mCurrentHeight][request.Pos].State;
+                requestState = ChunkAtCurrentHeight(request.Pos)?.State;
             }
             // Removes the skipped entries and the chosen one together, since skippedRequests
             // counts the chosen entry as well.
@@ -611,6 +614,12 @@ namespace CompanionApp
             return true;
         }
 
+        private ChunkData ChunkAtCurrentHeight(WorldPos pos)
+        {
+            Dictionary<WorldPos, ChunkData> chunkPosDic;
+            ChunkData data;
+            return mMapData.TryGetValue(mCurrentHeight, out chunkPosDic) && chunkPosDic.TryGetValue(pos, out data) ? data : null;
+        }
 
         /// <summary>
         /// Just a way to visualize which chunks were and weren't sent whenever a request event happens

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using CompanionApp.Properties;
@@ -95,6 +96,7 @@ namespace CompanionApp
         private CancellationTokenSource mSearchingCancel = new CancellationTokenSource();
         private Dictionary<string, ActiveServer> mActiveServers = new Dictionary<string, ActiveServer>();
         private List<IPEndPoint> mBroadcastAddrs = new List<IPEndPoint>();
+        private List<IPEndPoint> mKnownAddrs = new List<IPEndPoint>();
         private Dictionary<string, string> mIpToHostname = new Dictionary<string, string>();
         /// <summary>
         /// Sent in pings and acks so servers can tell this client apart; it stays the same for the
@@ -205,6 +207,7 @@ namespace CompanionApp
             string ipString = CachedIpFromHostname(server.Hostname);
             if(IPAddress.TryParse(ipString, out myIpAddress))
             {
+                mKnownAddrs.Remove(new IPEndPoint(myIpAddress, server.Port));
                 mBroadcastAddrs.Remove(new IPEndPoint(myIpAddress, server.Port));
             }
 
@@ -369,7 +372,7 @@ namespace CompanionApp
             if(ip != null)
             {
                 mBroadcastAddrsMutex.WaitOne();
-                mBroadcastAddrs.Add(new IPEndPoint(ip, server.Port));
+                mKnownAddrs.Add(new IPEndPoint(ip, server.Port));
                 // Remembering the hostname lets pongs from this IP be shown under the name the
                 // user typed.
                 mIpToHostname[ip.ToString()] = server.Hostname;
@@ -497,13 +500,13 @@ namespace CompanionApp
                             {
                                 broadcastBytes[i] = (byte)(localmaskBytes[i] | ~rangemaskBytes[i]);
                             }
-                            // Clearing at the start also drops endpoints added for known servers,
-                            // so those are lost the next time this list is rebuilt.
                             mBroadcastAddrs.Add(new IPEndPoint(new IPAddress(broadcastBytes), sMCPort));
                         }
                     }
                 }
             }
+            // Saved servers are pinged on every rebuild as well.
+            mBroadcastAddrs.AddRange(mKnownAddrs);
         }
 
         private void StoreKnownAddrs(List<KnownServer> known)
@@ -668,12 +671,7 @@ namespace CompanionApp
             }
 
             // Turn the UTF8 data back into our expected messages
-            string payload = "";
-            for(int i = 35; i < received.Count(); ++i)
-            {
-                // Each byte becomes one char, so only single-byte text in names is read correctly.
-                payload += ((char)received[i]);
-            }
+            string payload = Encoding.UTF8.GetString(received, 35, received.Count() - 35);
 
             var split = payload.Split(';');
             // The host guid field is optional, so one fewer field than Count is accepted;

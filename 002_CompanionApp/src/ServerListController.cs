@@ -98,9 +98,15 @@ namespace CompanionApp
                 // ipAddr is non-null here because InvalidIP would otherwise be set. The stored IP
                 // is the normalised form of the address.
                 ExternalServersFile.ExternalServer newServer = new ExternalServersFile.ExternalServer(name, ipAddr.ToString(), 1, intPort);
+                ServerFinder.Server found;
+                GetModel().HostnameToServer.TryGetValue(newServer.Hostname, out found);
                 var status = GetModel().AddExternalServer(newServer);
                 if (status != null)
                 {
+                    if (found != null)
+                    {
+                        GetView().RemoveServer(found);
+                    }
                     mFinder.AddServer(newServer.KnownServer);
                     GetView().AddExternalServer(status);
                 } else

@@ -91,6 +91,13 @@ namespace CompanionApp
             }
             
             ExternalServerStatus status = new ExternalServerStatus(newServer);
+            // A found server that is saved moves to the saved list, keeping what it reported.
+            ServerFinder.Server found;
+            if (HostnameToServer.TryGetValue(newServer.Hostname, out found))
+            {
+                HostnameToServer.Remove(newServer.Hostname);
+                status.Update(found, true);
+            }
             HostnameToExternalServer[newServer.Hostname] = status;
             Externals.AddServer(newServer);
 

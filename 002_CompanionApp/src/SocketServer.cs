@@ -382,16 +382,15 @@ public class SocketServer
         mCallOnMainThread(() => { mLogger(message); });
     }
 
-    // Notifies the close on the main thread, then restarts the server
+    // Restarts the server, then notifies the close on the main thread
     void PostOnClosed(string closedIp)
     {
-        // OnClose is marshalled to the main thread, while the restart below runs synchronously on
-        // this connection's thread.
-        mCallOnMainThread(() => { OnClose(closedIp); });
         UnInit();
         // Re-running Init adds another UnhandledException subscription and binds a new random port
         // each time. A client that closes therefore has to reconnect on a new BoundPort.
         Init(mMessages, mCallOnMainThread, mLogger);
+        // OnClose is marshalled to the main thread after the restart, so it sees the new BoundPort.
+        mCallOnMainThread(() => { OnClose(closedIp); });
     }
 
     /// <summary>

@@ -60,6 +60,7 @@ namespace CompanionApp
             api.ClientConnected += OnClientConnected;
             api.RegisterShouldAccept(ShouldAccept);
             SetWaitCommandText();
+            ShowConnectState(ConnectState.Waiting);
         }
 
         /// <summary>
@@ -109,7 +110,6 @@ namespace CompanionApp
             // reach this app.
             String endpoint = CompanionApp.Get().API.LookupWebsocketEndpoint();
             mWaitView.SetWaitCommandText("/connect " + endpoint);
-            mWaitView.ShowConnectState(ConnectState.Waiting, GetStateString(ConnectState.Waiting));
         }
 
         /// <summary>
@@ -151,11 +151,13 @@ namespace CompanionApp
         }
 
         /// <summary>
-        /// Lets ShouldAccept take a new connection after the socket closes.
+        /// Lets ShouldAccept take a new connection after the socket closes, and shows the command
+        /// for the port the server was bound to again.
         /// </summary>
         void OnClose(string disconnectReason)
         {
             mAcceptedConnection = false;
+            SetWaitCommandText();
         }
 
         public override void UnInit()

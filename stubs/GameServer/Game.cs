@@ -50,6 +50,8 @@ namespace GameServer
         public bool Encrypted { get { return mCrypto != null; } }
         public string LastRoleToken { get; private set; }
         public int EncryptedMessages { get; private set; }
+        /// <summary>The events the app is subscribed to.</summary>
+        public string[] Subscribed { get { lock (mSubscribed) return mSubscribed.ToArray(); } }
         /// <summary>Every command line the app sent, in order.</summary>
         public System.Collections.Concurrent.ConcurrentQueue<string> CommandLines { get; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
 
@@ -228,7 +230,7 @@ namespace GameServer
             Log("request: " + request.ToString(Formatting.None));
             if (purpose == "subscribe" || purpose == "unsubscribe")
             {
-                string name = (string)(request["body"]?["eventName"] ?? request["body"]?["EventName"]);
+                string name = (string)request["body"]?["eventName"];
                 lock (mSubscribed)
                 {
                     if (purpose == "subscribe") mSubscribed.Add(name); else mSubscribed.Remove(name);
@@ -469,8 +471,7 @@ namespace GameServer
                 case "closewebsocket":
                     break;
                 default:
-                    reply["statusMessage"] = "Ran " + line;
-                    break;
+                    throw new CommandException(ExecutionFail, "Unknown command: " + command);
             }
         }
         #endregion

@@ -32,7 +32,7 @@ namespace GameServer
             ["doweathercycle"] = true, ["allowmobs"] = true, ["globalmute"] = false,
         };
         public bool Paused { get; set; }
-        public bool Immutable { get; set; }
+        public bool Immutable { get { return Rules["immutableworld"]; } set { Rules["immutableworld"] = value; } }
         public int Time { get; set; } = 1000;
         public string Weather { get; set; } = "clear";
         public List<KeyValuePair<string, int>> FixedInventory { get; } = new List<KeyValuePair<string, int>>();

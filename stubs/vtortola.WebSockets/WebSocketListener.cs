@@ -30,13 +30,11 @@ namespace vtortola.WebSockets
     {
     }
 
+    /// <summary>The listener speaks RFC 6455 itself, so a registered standard is not kept.</summary>
     public class WebSocketFactoryCollection
     {
-        public List<WebSocketFactory> Factories { get; } = new List<WebSocketFactory>();
-
         public void RegisterStandard(WebSocketFactory factory)
         {
-            Factories.Add(factory);
         }
     }
 

@@ -46,11 +46,11 @@ namespace CompanionApp.Tests
             using (var harness = new Harness("teacher-token"))
             {
                 var list = ServerList(harness);
-                using (var game = StartGame())
+                using (var game = StartGame(new GameOptions { Name = "Clase de Español" }))
                 {
                     Assert.True(Shows(harness, list, ThisMachine));
                     var server = harness.Platform.OnMain(() => list.Servers[ThisMachine]);
-                    Assert.Equal("Classroom world", server.Name);
+                    Assert.Equal("Clase de Español", server.Name);
                     Assert.Equal(2, server.Players);
                     Assert.Equal(30, server.MaxPlayers);
                 }
@@ -61,10 +61,12 @@ namespace CompanionApp.Tests
         [Fact]
         public void AddingAServerChecksItAndSavesIt()
         {
+            using (var game = StartGame())
             using (var harness = new Harness("teacher-token"))
             {
                 var list = ServerList(harness);
                 var root = (ServerListRootView)harness.Platform.CurrentView;
+                Assert.True(Shows(harness, list, ThisMachine));
                 harness.Platform.OnMain(root.Button.Click);
                 Assert.True(root.Menu.Shown);
 
@@ -72,15 +74,19 @@ namespace CompanionApp.Tests
                 Assert.Equal(ServerAddStatusFlags.InvalidIP | ServerAddStatusFlags.InvalidName | ServerAddStatusFlags.InvalidPort, bad.Flags);
                 Assert.Equal("Invalid input: IP address, name, port", bad.Message);
 
-                var good = harness.Platform.OnMain(() => root.Menu.Add("Lab", ThisMachine, "19140"));
+                var good = harness.Platform.OnMain(() => root.Menu.Add("Lab", ThisMachine, "19132"));
                 Assert.Equal(ServerAddStatusFlags.Success, good.Flags);
-                Assert.True(list.Externals.ContainsKey(ThisMachine));
+                // The found server moves to the saved list and is listed there only, kept up to date.
+                Assert.True(harness.Platform.OnMain(() => list.Externals.ContainsKey(ThisMachine) && !list.Servers.ContainsKey(ThisMachine)));
+                game.Join("Sam");
+                Assert.True(Harness.Eventually(() => harness.Platform.OnMain(() => list.Externals[ThisMachine].Players == 3)));
+                Assert.True(harness.Platform.OnMain(() => list.Externals[ThisMachine].Active && !list.Servers.ContainsKey(ThisMachine)));
                 var duplicate = harness.Platform.OnMain(() => root.Menu.Add("Lab again", ThisMachine, "19141"));
                 Assert.Equal(ServerAddStatusFlags.DuplicateIP, duplicate.Flags);
 
-                Assert.Equal("1\tLab\t10.200.0.2\t19140\n", File.ReadAllText(Path.Combine(CompanionApp.Appdata, "external_servers.txt")));
+                Assert.Equal("1\tLab\t10.200.0.2\t19132\n", File.ReadAllText(Path.Combine(CompanionApp.Appdata, "external_servers.txt")));
                 var saved = harness.Platform.OnMain(() => new ServerListModel()).HostnameToExternalServer[ThisMachine].Server;
-                Assert.Equal(("Lab", 19140), (saved.ServerName, saved.Port));
+                Assert.Equal(("Lab", 19132), (saved.ServerName, saved.Port));
             }
         }
 
@@ -101,7 +107,7 @@ namespace CompanionApp.Tests
         }
 
         [Fact]
-        public void FoundServerConnectsAndOpensTheDashboard()
+        public void TrafficAfterTheKeyExchangeIsEncryptedUntilTheSocketCloses()
         {
             using (var game = StartGame())
             using (var harness = new Harness("teacher-token"))
@@ -110,18 +116,6 @@ namespace CompanionApp.Tests
                 Assert.True(Shows(harness, list, ThisMachine));
                 Assert.Equal(ConnectStatus.Connected, Connect(harness, list, ThisMachine));
                 Assert.Equal("{\"guid\":\"11111111-1111-1111-1111-111111111111\"}", game.LastRoleToken);
-            }
-        }
-
-        [Fact]
-        public void TrafficAfterTheKeyExchangeIsEncryptedUntilTheSocketCloses()
-        {
-            using (var game = StartGame())
-            using (var harness = new Harness("teacher-token"))
-            {
-                var list = ServerList(harness);
-                Assert.True(Shows(harness, list, ThisMachine));
-                Connect(harness, list, ThisMachine);
                 var dashboard = harness.View<DashboardView>();
                 Assert.True(harness.App.API.EncryptionEnabled);
                 Assert.True(game.Encrypted);
@@ -138,14 +132,17 @@ namespace CompanionApp.Tests
         }
 
         [Fact]
-        public void SavedServerConnects()
+        public void SavedServerIsPingedAndConnects()
         {
-            using (var game = StartGame(new GameOptions { Port = 19140 }))
+            using (var game = StartGame(new GameOptions { Port = 19140, Name = "Lab B" }))
             using (var harness = new Harness("teacher-token"))
             {
                 var list = ServerList(harness);
                 var root = (ServerListRootView)harness.Platform.CurrentView;
                 harness.Platform.OnMain(() => root.Menu.Add("Lab", ThisMachine, "19140"));
+                // Only the saved endpoint reaches this port, and the game answers it with its name.
+                Assert.True(Harness.Eventually(() => harness.Platform.OnMain(() =>
+                    list.Externals[ThisMachine].Active && list.Externals[ThisMachine].NetworkName == "Lab B" && list.Externals[ThisMachine].Players == 2)));
                 Assert.Equal(ConnectStatus.Connected, Connect(harness, list, ThisMachine));
             }
         }
@@ -233,6 +230,7 @@ namespace CompanionApp.Tests
             foreach (var c in cases)
             {
                 using (var game = StartGame(c.options))
+                using (var second = StartGame(new GameOptions { Port = 19141 }))
                 using (var harness = new Harness("student-token"))
                 {
                     harness.Start();
@@ -241,6 +239,13 @@ namespace CompanionApp.Tests
                     Assert.True(Harness.Eventually(() => wait.States.Contains(c.expected)));
                     Assert.True(Harness.Eventually(() => !game.Connected));
                     Assert.IsType<WaitView>(harness.Platform.CurrentView);
+
+                    // The server listens on a new port after the close, and the command names it.
+                    Assert.True(Harness.Eventually(() => harness.Platform.Log.Count(line => line.StartsWith("Socket server started")) == 2));
+                    Assert.True(Harness.Eventually(() => harness.Platform.OnMain(() => wait.CommandText == "/connect " + ThisMachine + ":" + harness.App.API.WebSocketPort)));
+                    second.Connect(wait.CommandText.Substring("/connect ".Length));
+                    harness.View<DashboardView>();
+                    Assert.True(second.Encrypted);
                 }
             }
         }

@@ -41,6 +41,9 @@ namespace CompanionApp.Tests
 
                 var sam = game.Join("Sam");
                 Assert.True(Harness.Eventually(() => harness.Platform.OnMain(() => dashboard.Roster.Added.Contains("Sam") && dashboard.Map.Added.Contains(sam.Id))));
+                // The game's AARRGGBB colour ff5555ff reaches the map as the app's decimal value.
+                Assert.Equal("ff5555ff", sam.Color);
+                Assert.Equal(unchecked((int)0xff5555ff).ToString(), harness.Platform.OnMain(() => dashboard.Map.Players[sam.Id].Color));
                 game.Leave("Alex");
                 Assert.True(Harness.Eventually(() => harness.Platform.OnMain(() => dashboard.Roster.Removed.Contains("Alex") && dashboard.Map.Removed.Contains(alex.Id))));
 
@@ -69,9 +72,13 @@ namespace CompanionApp.Tests
                     Assert.Equal(((color >> 16) & 0xff, (color >> 8) & 0xff, color & 0xff, 255), (chunk.Pixels[i].R, chunk.Pixels[i].G, chunk.Pixels[i].B, chunk.Pixels[i].A));
                 }
 
-                // A lower slice is drawn from the model again once it has arrived.
-                OnMain(harness, () => map.HeightChanged(61));
-                Assert.Equal(1, map.Resets);
+                // A lower slice, chosen as a slider drag does, is drawn once it has arrived.
+                for (int height = 70; height >= 61; height--)
+                {
+                    OnMain(harness, () => map.HeightChanged(height));
+                    System.Threading.Thread.Sleep(30);
+                }
+                Assert.Equal(10, map.Resets);
                 Assert.True(Sent(game, "getchunkdata overworld 0 0 61"));
                 Assert.True(Harness.Eventually(() => harness.Platform.OnMain(() => map.Chunks.ContainsKey(origin) && map.Chunks[origin].Height == 61)));
                 OnMain(harness, () => map.HeightChanged(255));
@@ -139,6 +146,7 @@ namespace CompanionApp.Tests
                 var logDir = Path.Combine(CompanionApp.DocumentsDir, "ChatLogs");
                 Assert.True(Harness.Eventually(() => Directory.Exists(logDir) && Directory.GetFiles(logDir, "Teacher_*.txt").Length == 1));
                 OnMain(harness, () => harness.App.ReplaceController(new ServerListRootController()));
+                Assert.True(Harness.Eventually(() => game.Subscribed.Length == 0));
                 var log = File.ReadAllText(Directory.GetFiles(logDir).Single());
                 Assert.Contains("Alex: \u00a7cRed \u00a7lbold\r\n", log);
                 Assert.Contains("Changing to rain weather\r\n", log);

@@ -286,14 +286,12 @@ namespace CompanionApp.MCJson
         public MCUnSubscribe(string eventName)
         {
             header.messagePurpose = MCMessagePurpose.RequestUnsubscribe;
-            // Field is EventName here but eventName in the subscribe body; Json.NET writes the
-            // field name as declared, so the two serialize differently.
-            body.EventName = eventName;
+            body.eventName = eventName;
         }
 
         public class UnSubBody
         {
-            public string EventName;
+            public string eventName;
         }
     }
 

@@ -1,16 +1,12 @@
 // Stand-in for the vtortola.WebSockets library (see ../WebSocketListener.cs): the RFC 6455
-// standard, which the listener itself speaks; it only keeps the registered extensions.
-using System.Collections.Generic;
-
+// standard, which the listener itself speaks. The handshake offers no extension, so a registered
+// one is not kept.
 namespace vtortola.WebSockets.Rfc6455
 {
     public class WebSocketMessageExtensionCollection
     {
-        public List<IWebSocketMessageExtension> Extensions { get; } = new List<IWebSocketMessageExtension>();
-
         public void RegisterExtension(IWebSocketMessageExtension extension)
         {
-            Extensions.Add(extension);
         }
     }
 
