@@ -728,10 +728,11 @@ namespace CompanionApp
                 bool found = false;
                 // A new address whose host guid matches a listed server is ignored, so a host
                 // reached on two interfaces shows once. Older servers all report a guid of zero,
-                // so only the first of them is listed.
+                // so only the first of them is listed. A saved address is kept all the same, so
+                // the saved entry shows the server it names.
                 foreach(var v in mActiveServers)
                 {
-                    if(v.Value.Active.HostGuid == info.HostGuid)
+                    if(v.Value.Active.HostGuid == info.HostGuid && !mIpToHostname.ContainsKey(sender.Address.ToString()))
                     {
                         found = true;
                         break;

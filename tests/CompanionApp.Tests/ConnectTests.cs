@@ -87,6 +87,10 @@ namespace CompanionApp.Tests
                 Assert.Equal("1\tLab\t10.200.0.2\t19132\n", File.ReadAllText(Path.Combine(CompanionApp.Appdata, "external_servers.txt")));
                 var saved = harness.Platform.OnMain(() => new ServerListModel()).HostnameToExternalServer[ThisMachine].Server;
                 Assert.Equal(("Lab", 19132), (saved.ServerName, saved.Port));
+
+                // The same game saved under another of its addresses shows there as well.
+                harness.Platform.OnMain(() => root.Menu.Add("Lab B", "127.0.0.1", "19132"));
+                Assert.True(Harness.Eventually(() => harness.Platform.OnMain(() => list.Externals["127.0.0.1"].Active && list.Externals["127.0.0.1"].NetworkName == "Classroom world")));
             }
         }
 
