@@ -24,7 +24,6 @@ namespace CompanionApp.Tests
         private readonly Thread mMain;
 
         public ConcurrentQueue<string> Log { get; } = new ConcurrentQueue<string>();
-        public List<IRootView> Views { get; } = new List<IRootView>();
         public IRootView CurrentView { get; private set; }
         public bool UriLaunched { get; set; }
         public string DocumentsDir { get; } = Path.Combine(Path.GetTempPath(), "companion-tests-" + Guid.NewGuid().ToString("N"));
@@ -78,7 +77,6 @@ namespace CompanionApp.Tests
                 case RootViewType.MapRootView: view = new DashboardView(); break;
                 default: return null;
             }
-            Views.Add(view);
             SetView(view);
             return view;
         }
@@ -184,10 +182,9 @@ namespace CompanionApp.Tests
     {
         public bool Shown;
         public Func<string, string, string, ServerListController.ServerAddStatus> Add;
-        public Action Back;
         public void Show(bool isVisible) { Shown = isVisible; }
         public void RegisterOnAddServerClick(Func<string, string, string, ServerListController.ServerAddStatus> callback) { Add = callback; }
-        public void RegisterOnBackClick(Action callback) { Back = callback; }
+        public void RegisterOnBackClick(Action callback) { }
     }
 
     public class AddServerButtonView : IAddServerButtonView
@@ -239,7 +236,6 @@ namespace CompanionApp.Tests
         public Action<Vec3> CoordinatesChanged;
         public Action<string> RosterDrop;
         public Action TeleportAll;
-        public MapModel Model;
         public Dictionary<WorldPos, ChunkData> Chunks = new Dictionary<WorldPos, ChunkData>();
         public Dictionary<string, PlayerData> Players = new Dictionary<string, PlayerData>();
         public List<string> Added = new List<string>(), Removed = new List<string>();
@@ -256,7 +252,7 @@ namespace CompanionApp.Tests
         }
         public void ResetMap() { Resets++; Chunks.Clear(); }
         public void RegisterOnRosterDrop(Action<string> onRosterDrop) { RosterDrop = onRosterDrop; }
-        public void SetModel(IModel model) { Model = (MapModel)model; }
+        public void SetModel(IModel model) { }
         public bool Uninitialized;
         public void Initialize() { }
         public void Uninit() { Uninitialized = true; }
@@ -336,7 +332,7 @@ namespace CompanionApp.Tests
         public TestAuthenticator Authenticator { get; } = new TestAuthenticator();
         public ClassroomMode App { get; private set; }
 
-        public Harness(string identityToken = "", bool adSucceeds = true)
+        public Harness(string identityToken, bool adSucceeds = true)
         {
             Services.StartSignIn();
             Authenticator.IdentityToken = identityToken;
