@@ -18,7 +18,7 @@ namespace OSX {
             // before Init, so code running during Init can call CompanionApp.Get().
             var myCompanionApp = new ClassroomMode(new AppPlatformOSX(), new ADAuthenticator());
 
-            CompanionApp.CompanionApp.Set(myCompanionApp);
+            global::CompanionApp.CompanionApp.Set(myCompanionApp);
 
             myCompanionApp.Init();
         }
@@ -53,11 +53,11 @@ namespace OSX {
 				NSApplication.SharedApplication.Hide(NSApplication.SharedApplication);
                 // The callback runs on a background thread, so Terminate is posted back to the
                 // main thread.
-                CompanionApp.CompanionApp.Get().UnInit(() => { // will be called from background thread
+                global::CompanionApp.CompanionApp.Get().UnInit(() => { // will be called from background thread
                     mTerminating = true;
                     // The shared instance is cleared before the second Terminate, so nothing can
                     // reach a torn-down app during the final pass.
-                    CompanionApp.CompanionApp.Set(null);
+                    global::CompanionApp.CompanionApp.Set(null);
                     NSApplication.SharedApplication.InvokeOnMainThread(() => {
                         NSApplication.SharedApplication.Terminate(this);
                     });

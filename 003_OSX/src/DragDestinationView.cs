@@ -74,7 +74,7 @@ namespace OSX
 
             // Popup menu for this view
             contextMenu = new NSMenu("");
-            var teleportAllItem = new NSMenuItem(CompanionApp.Properties.Loc.context_map_teleportall, (sender, e) =>
+            var teleportAllItem = new NSMenuItem(global::CompanionApp.Properties.Loc.context_map_teleportall, (sender, e) =>
             {
                 teleportAll();
             });

@@ -97,7 +97,8 @@ namespace OSX
 
 		void IHamburgerMenuView.Show(bool isVisible)
 		{
-			View.Hidden = !isVisible;
+			// The container stays hidden with the menu, so the map beneath it takes the clicks.
+			View.Hidden = View.Superview.Hidden = !isVisible;
 		}
 
 		#endregion
@@ -169,7 +170,7 @@ namespace OSX
 			};
 
 			//Create on/off TextField
-			var textField   = new MojanglesTextField(new CGRect(), fontSize:22);
+			var textField   = new MojanglesTextField(new CGRect(), pointSize:22);
 			textField.Editable = false;
 			textField.Bezeled  = false;
 			textField.TextColor = NSColor.White;

@@ -28,11 +28,12 @@ namespace OSX
         }
 
         /// <summary>
-        /// The core keeps player colours as the decimal text of that int.
+        /// The core keeps player colours as the decimal text of that int. A player with no
+        /// colour, such as a chat sender, shows in white, the chat's default colour.
         /// </summary>
         public static NSColor NSColorFromInt(string intColor)
         {
-            return NSColorFromInt(int.Parse(intColor));
+            return intColor == null ? NSColor.White : NSColorFromInt(int.Parse(intColor));
         }
 
         public static NSColor NSColorFromColorVal(CompanionApp.ColorVal colorVal)

@@ -55,7 +55,7 @@ namespace OSX
             {
                 // Only a view that actually loaded is passed to the platform; unknown types return
                 // null.
-                CompanionApp.CompanionApp.Get().Platform.SetView(root);
+                global::CompanionApp.CompanionApp.Get().Platform.SetView(root);
             }
             return root;
         }
