@@ -294,9 +294,11 @@ namespace CompanionApp
 
         private void ConvertPlayerIdToUuidWorkAround(Player player)
         {
-            // Throws KeyNotFoundException when the traveller's name is not yet indexed.
-            string uuidIfFoundSoFar = mPlayerNameToId[player.Name];
-            player.ID = uuidIfFoundSoFar;
+            // A traveller whose name is not yet indexed keeps the ID the event carries.
+            if (mPlayerNameToId.TryGetValue(player.Name, out string uuidIfFoundSoFar))
+            {
+                player.ID = uuidIfFoundSoFar;
+            }
         }
 
         private void PlayerTravel(PlayerTravelled message)

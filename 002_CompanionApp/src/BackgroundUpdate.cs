@@ -44,14 +44,17 @@ namespace CompanionApp
 
         private void OnTime(object unused)
         {
-            // The flag is not synchronized, so two timer threads can both pass this check at the
-            // same moment.
-            if (mTimer == null || mInCallback)
+            // The check and the set are made under one lock, so two timer threads cannot both pass.
+            lock (this)
             {
-                return;
+                if (mTimer == null || mInCallback)
+                {
+                    return;
+                }
+                mInCallback = true;
             }
-            mInCallback = true;
-            mCallback();
+            // UnInit may clear the callback after the check.
+            mCallback?.Invoke();
 
             // Account for other threads that call UpdateComplete for us
             if (!mFinishAsync)

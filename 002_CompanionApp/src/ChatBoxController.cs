@@ -132,6 +132,9 @@ namespace CompanionApp
         {
             // With no host player the name is empty, so the file is named like "_01_31_2024.txt".
             string levelName = root.ActivePlayers.HostPlayer != null ? root.ActivePlayers.HostPlayer.Name : "";
+            // Characters a file name can't hold, such as path separators, become underscores so
+            // the log stays in the chat folder.
+            levelName = string.Join("_", levelName.Split(Path.GetInvalidFileNameChars()));
             string dateVal = DateTime.UtcNow.ToString("MM_dd_yyyy");
 
             string fileName = string.Format("{0}/{1}_{2}", mChatDir, levelName, dateVal);

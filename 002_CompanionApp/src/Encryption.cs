@@ -54,7 +54,9 @@ namespace CompanionApp
       using ( ICryptoTransform transform = mProvider.CreateEncryptor( mProvider.Key, mEncryptIV ) )
       {
         ret = Transform( this.StrToBytesUTF8(plainText), transform );
-        CopyLastBlock( ret, mEncryptIV ); // needed so that mEncryptIV isn't always the initial value making similiar blocks of text decrypt to the same result
+        // Like Decrypt, a text shorter than a block leaves the IV as it is.
+        if( ret.Length >= CipherBlockSize )
+          CopyLastBlock( ret, mEncryptIV ); // needed so that mEncryptIV isn't always the initial value making similiar blocks of text decrypt to the same result
       }
       return ret;
     }

@@ -54,7 +54,7 @@ namespace CompanionApp
         catch (IOException e)
         {
           CompanionApp.Get().Platform.DebugLog("IOException in file: " + mFilePath + " with error " + e.Message);
-          continue;
+          break;
         }
         if (readValue == null)
         {

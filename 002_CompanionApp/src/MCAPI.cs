@@ -309,11 +309,10 @@ namespace CompanionApp
         private TelemetryType GetTelemetryType(string name)
         {
             TelemetryType telemEvent = TelemetryType.Invalid;
-            if (name != null)
+            // Unknown names are read as Invalid, which is logged as unhandled.
+            if (name != null && !mStringToTelem.TryGetValue(name, out telemEvent))
             {
-                // Unknown names leave the value at its default, which is the first enum member
-                // rather than Invalid, so an unmapped string is read as PlayerTravelled.
-                mStringToTelem.TryGetValue(name, out telemEvent);
+                telemEvent = TelemetryType.Invalid;
             }
             return telemEvent;
         }

@@ -126,7 +126,7 @@ namespace CompanionApp
             else if (request.ShouldSend == null || request.ShouldSend(request.Message))
             {
               request.Message.SendRequest();
-              Profiler.Singleton().SetStat("RequestPriority" + i.ToString(), currentPriority.Count.ToString());
+              Profiler.Singleton().SetStat("RequestPriority" + currPriority.ToString(), currentPriority.Count.ToString());
               return true;
             }
           }

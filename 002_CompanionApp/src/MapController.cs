@@ -100,7 +100,11 @@ namespace CompanionApp
 
         public void LoadRequest(ChunkChanged change)
         {
-            GetModel().TryAddLoadRequest(new MapModel.WorldPos(change.ChunkX, change.ChunkZ));
+            // Like changes, loads from other dimensions are ignored.
+            if (change.Dimension == MCDimension.Overworld)
+            {
+                GetModel().TryAddLoadRequest(new MapModel.WorldPos(change.ChunkX, change.ChunkZ));
+            }
         }
 
         /// <summary>
@@ -209,7 +213,10 @@ namespace CompanionApp
 
         private void OnChunkUnloaded(ChunkUnloaded obj)
         {
-            GetModel().RemoveChunk(obj);
+            if (obj.Dimension == MCDimension.Overworld)
+            {
+                GetModel().RemoveChunk(obj);
+            }
         }
 
         private void OnPlayersChanged()
@@ -300,8 +307,10 @@ namespace CompanionApp
             {
                 // Also teleport all clients
                 Vec3 adjustedCoords = GetModel().CursorBlockPos;
-                // The half-block offset puts each player's marker at the centre of the block.
+                // The half-block offset puts each player's marker at the centre of the block, at
+                // the raised height the teleport request used.
                 adjustedCoords.X += 0.5f;
+                adjustedCoords.Y += 2; // client pos offset
                 adjustedCoords.Z += 0.5f;
                 foreach (var entry in GetRootController().ActivePlayers.IdToPlayer)
                 {

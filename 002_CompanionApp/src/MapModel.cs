@@ -784,9 +784,10 @@ namespace CompanionApp
         public void RemoveChunk(ChunkUnloaded chunk)
         {
             var pos = new WorldPos(chunk.ChunkX, chunk.ChunkZ);
+            Dictionary<WorldPos, ChunkData> chunkPosDic;
             ChunkData data;
             // Only looks at the current height; chunks stored for other heights keep their state.
-            if (mMapData[mCurrentHeight].TryGetValue(pos, out data))
+            if (mMapData.TryGetValue(mCurrentHeight, out chunkPosDic) && chunkPosDic.TryGetValue(pos, out data))
             {
                 data.State = ChunkData.ChunkState.Unloaded;
             }

@@ -74,7 +74,8 @@ namespace CompanionApp
 
     private void WriteHistory( ThreadHistory history )
     {
-      if( history.History[0].Elapsed.Milliseconds < 10 )
+      // The top-level block finishes last.
+      if( history.History[history.History.Count - 1].Elapsed.TotalMilliseconds < 10 )
         return;
 
       string historyString = history.ThreadName + ":\n";
@@ -93,7 +94,7 @@ namespace CompanionApp
         for( int j = 0; j < block.Depth; ++j )
           historyString += "  ";
 
-        historyString += block.Name + " " + block.Elapsed.Milliseconds.ToString() + "\n";
+        historyString += block.Name + " " + ((long)block.Elapsed.TotalMilliseconds).ToString() + "\n";
       }
 
       CompanionApp.Get().Platform.DebugLog( historyString );

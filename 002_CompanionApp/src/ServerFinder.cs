@@ -178,6 +178,11 @@ namespace CompanionApp
         public void StartSearch(Action<Server> callbackFound, Action<Server> callbackUpdate,
             Action<Server> callbackLost, List<KnownServer> knownServers)
         {
+            // A search stopped earlier starts again with a fresh token.
+            if (mSearchingCancel.IsCancellationRequested)
+            {
+                mSearchingCancel = new CancellationTokenSource();
+            }
             // Callbacks are combined, so calling StartSearch twice without StopSearch fires each
             // event twice.
             this.mOnServerFound += callbackFound;
@@ -374,8 +379,10 @@ namespace CompanionApp
                 mBroadcastAddrsMutex.WaitOne();
                 mKnownAddrs.Add(new IPEndPoint(ip, server.Port));
                 // Remembering the hostname lets pongs from this IP be shown under the name the
-                // user typed.
+                // user typed. HandlePong reads the map under the active servers mutex.
+                mActiveServersMutex.WaitOne();
                 mIpToHostname[ip.ToString()] = server.Hostname;
+                mActiveServersMutex.ReleaseMutex();
                 mBroadcastAddrsMutex.ReleaseMutex();
             }
         }
@@ -728,11 +735,11 @@ namespace CompanionApp
                 bool found = false;
                 // A new address whose host guid matches a listed server is ignored, so a host
                 // reached on two interfaces shows once. Older servers all report a guid of zero,
-                // so only the first of them is listed. A saved address is kept all the same, so
-                // the saved entry shows the server it names.
+                // which tells them nothing apart, so each of them is listed. A saved address is
+                // kept all the same, so the saved entry shows the server it names.
                 foreach(var v in mActiveServers)
                 {
-                    if(v.Value.Active.HostGuid == info.HostGuid && !mIpToHostname.ContainsKey(sender.Address.ToString()))
+                    if(info.HostGuid != 0 && v.Value.Active.HostGuid == info.HostGuid && !mIpToHostname.ContainsKey(sender.Address.ToString()))
                     {
                         found = true;
                         break;

@@ -117,13 +117,12 @@ namespace CompanionApp
 
             ServerAddStatus ret = new ServerAddStatus();
             ret.Flags = flags;
-            // A duplicate message takes priority; on success, Message still holds the
-            // invalid-input text with nothing added after it.
+            // A duplicate message takes priority; on success, Message is left empty.
             if ((flags & ServerAddStatusFlags.DuplicateIP) != 0)
             {
                 ret.Message = Properties.Loc.serverlist_alreadyadded;
             }
-            else
+            else if (flags != ServerAddStatusFlags.Success)
             {
                 ret.Message = Properties.Loc.serverlist_invalidinput;
                 string subStatus = "";
@@ -284,8 +283,8 @@ namespace CompanionApp
 
 
         /// <summary>
-        /// Ignored while a request is in progress. A hostname found in neither list leaves
-        /// ActiveConnectionRequest true, with no callback to clear it.
+        /// Ignored while a request is in progress. A hostname found in neither list fails the
+        /// request at once, which clears ActiveConnectionRequest.
         /// </summary>
         void ServerSelected(string hostname)
         {
@@ -310,6 +309,10 @@ namespace CompanionApp
                 {
                     cm.Credentials.RequestConnection(mFinder, hostname, externalServer.Server.Port, ConnectionRequestComplete);
                 }
+                else
+                {
+                    ConnectionRequestComplete(ServerFinder.ConnectStatus.FailedToRequest);
+                }
             }
         }
 
@@ -324,6 +327,11 @@ namespace CompanionApp
                     MCMessage.Send(new ClientInfoRequest());
 
                     int completeTimeoutMs = 20000;
+                    // A timer left from an earlier selection is stopped so it cannot end this handshake.
+                    if (mConnectionTimeout != null)
+                    {
+                        mConnectionTimeout.Dispose();
+                    }
                     mConnectionTimeout = new Timer(OnConnectionTimeout, null, completeTimeoutMs, Timeout.Infinite);
                 }
                 else

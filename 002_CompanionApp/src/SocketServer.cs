@@ -38,8 +38,7 @@ public class SocketServer
     CancellationTokenSource mCancellation;
     WebSocketListener mServer;
     /// <summary>
-    /// Guarded by mSocketMutex in Broadcast, Close and removal, but the accept loop adds to it
-    /// without taking the mutex.
+    /// Guarded by mSocketMutex in Broadcast, Close, the accept loop and removal.
     /// </summary>
     List<WebSocket> mSockets = new List<WebSocket>();
     Mutex mSocketMutex = new Mutex();
@@ -139,6 +138,7 @@ public class SocketServer
     {
         // Closing server websocket
         PostLog("Server stopping");
+        AppDomain.CurrentDomain.UnhandledException -= CurrentDomain_UnhandledException;
         mServer.Stop();
 
         // Closing server listen thread
@@ -204,7 +204,9 @@ public class SocketServer
                 }
                 success = true;
             }
-            catch (WebSocketException e)
+            // Any write failure, such as a socket already disposed, is logged so the mutex is
+            // always released.
+            catch (Exception e)
             {
                 PostLog("Socket error: " + e.Message);
                 // the connection is left open
@@ -281,9 +283,9 @@ public class SocketServer
                 }
 
                 PostLog("Accepted connection: " + ws.RemoteEndpoint.ToString());
-                // Added without mSocketMutex, so a concurrent Broadcast enumerating the list can
-                // throw while it is being modified.
+                mSocketMutex.WaitOne();
                 mSockets.Add(ws);
+                mSocketMutex.ReleaseMutex();
 
                 // Fire and forget. HandleConnectionAsync is async void, so failures surface only
                 // through its own catch blocks.
@@ -299,8 +301,8 @@ public class SocketServer
     }
 
     /// <summary>
-    /// The loop ends when the socket disconnects or the token is cancelled. Only the disconnected
-    /// case removes the socket from mSockets and restarts the server.
+    /// The loop ends when the socket disconnects or the token is cancelled. Every exit removes the
+    /// socket from mSockets; only the disconnected case restarts the server.
     /// </summary>
     async void HandleConnectionAsync(WebSocket ws, CancellationToken cancellation)
     {
@@ -366,6 +368,9 @@ public class SocketServer
         {
             // Runs on every exit path, including after PostOnClosed has already restarted the
             // server.
+            mSocketMutex.WaitOne();
+            mSockets.Remove(ws);
+            mSocketMutex.ReleaseMutex();
             ws.Dispose();
         }
     }
@@ -386,8 +391,8 @@ public class SocketServer
     void PostOnClosed(string closedIp)
     {
         UnInit();
-        // Re-running Init adds another UnhandledException subscription and binds a new random port
-        // each time. A client that closes therefore has to reconnect on a new BoundPort.
+        // Re-running Init binds a new random port each time. A client that closes therefore has to
+        // reconnect on a new BoundPort.
         Init(mMessages, mCallOnMainThread, mLogger);
         // OnClose is marshalled to the main thread after the restart, so it sees the new BoundPort.
         mCallOnMainThread(() => { OnClose(closedIp); });

@@ -110,7 +110,7 @@ namespace CompanionApp
     string getTimestamp()
     {
       DateTime date = DateTime.UtcNow;
-      return date.ToString("yyyy-MM-ddTHH:mm:ss");
+      return date.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
     }
     uint hashCode(string s)
     {

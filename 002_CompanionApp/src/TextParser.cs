@@ -72,8 +72,8 @@ namespace CompanionApp
             //When we run into that character, build a new range from the previous and then make new current attribute characters
             List<TextRange> ret = new List<TextRange>();
 
-            FontFormat currentFormat = FontFormat.Normal;
-            FontFormat previousFormat = FontFormat.Normal;
+            FontFormat currentFormat = defaultFormat;
+            FontFormat previousFormat = defaultFormat;
 
             ColorVal currentColor = defaultColor;
             ColorVal previousColor = defaultColor;
@@ -99,8 +99,8 @@ namespace CompanionApp
                     {
                         if (mFormats[n] == FontFormat.Reset)
                         {
-                            // Reset restores the caller's defaults, but the first run starts as
-                            // Normal rather than defaultFormat.
+                            // Reset restores the caller's defaults, the same the first run starts
+                            // with.
                             currentFormat = defaultFormat;
                             currentColor = defaultColor;
                         }

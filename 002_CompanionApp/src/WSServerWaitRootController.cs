@@ -152,10 +152,17 @@ namespace CompanionApp
 
         /// <summary>
         /// Lets ShouldAccept take a new connection after the socket closes, and shows the command
-        /// for the port the server was bound to again.
+        /// for the port the server was bound to again. A host check still pending fails now, so
+        /// its timer cannot close a later connection.
         /// </summary>
         void OnClose(string disconnectReason)
         {
+            if (mConnectionTimeout != null)
+            {
+                mConnectionTimeout.Dispose();
+                mConnectionTimeout = null;
+                ShowConnectState(ConnectState.FailedGetInfo);
+            }
             mAcceptedConnection = false;
             SetWaitCommandText();
         }
@@ -166,6 +173,11 @@ namespace CompanionApp
             api.ClientConnected -= OnClientConnected;
             api.UnregisterShouldAccept(ShouldAccept);
             mSubscriber.UnInit();
+            if (mConnectionTimeout != null)
+            {
+                mConnectionTimeout.Dispose();
+                mConnectionTimeout = null;
+            }
         }
 
         /// <summary>

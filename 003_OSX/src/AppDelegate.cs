@@ -7,6 +7,8 @@ namespace OSX {
     public class AppDelegate : NSApplicationDelegate {
         // In order to prevent a crash when closing we use a flag to not enter applicationShouldTerminate more than once
         private bool mTerminating = false;
+        // Set when the first pass starts UnInit, so a second quit before it completes waits for it
+        private bool mUnInitStarted = false;
         public static bool isURIlaunched = false;
         public AppDelegate()
         {
@@ -47,6 +49,9 @@ namespace OSX {
 			// The first pass always cancels and starts an asynchronous UnInit; its completion sets
 			// mTerminating and calls Terminate again, and the second pass returns Now.
 			if (!mTerminating) {
+				if (mUnInitStarted)
+					return NSApplicationTerminateReply.Cancel;
+				mUnInitStarted = true;
 				// cancel the termination, let the app continue to run, and asynchronously finish shutting down the app
 				// to allow for (a) the hiding of the window so user gets responsive feedback that App is closing
 				// and (b) the all over app shutdown to take place on the main thread

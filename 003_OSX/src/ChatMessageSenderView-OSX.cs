@@ -91,8 +91,7 @@ namespace OSX
                 // not fill the history.
                 if (pastCommands.Count == 0 || pastCommands[0] != inputString)
                 {
-                    // Stores the untrimmed text although the trimmed text is what gets sent.
-                    pastCommands.Insert(0, editBox.StringValue);
+                    pastCommands.Insert(0, inputString);
                     // History is capped at 30; the oldest entry is dropped first.
                     if (pastCommands.Count > maxCommandHistoryCount)
                     {

@@ -47,7 +47,7 @@ namespace OSX
         ~DragDestinationView()
         {
             if (contextMenu != null)
-                contextMenu.CancelTracking();
+                BeginInvokeOnMainThread(contextMenu.CancelTracking);
         }
 
         public override void AwakeFromNib()
@@ -143,10 +143,12 @@ namespace OSX
 
             // Width and height come from the model's map size, so each chunk's pixel array must
             // hold exactly MapWidth * MapHeight entries.
+            using (var colorSpace = CGColorSpace.CreateGenericRgb())
             using (var img = new CGBitmapContext(rawData, dimInBlocks, heightInBlocks, 8, dimInBlocks * bpc,
-                CGColorSpace.CreateGenericRgb(), CGImageAlphaInfo.NoneSkipFirst))
+                colorSpace, CGImageAlphaInfo.NoneSkipFirst))
+            using (var cgImage = img.ToImage())
             {
-                var theImage = new NSImage(img.ToImage(), new CGSize(pxSize, pxSize));
+                var theImage = new NSImage(cgImage, new CGSize(pxSize, pxSize));
                 var tileCoord = Tuple.Create(col, row);
                 // A chunk that is redrawn replaces its earlier tile under the same (col,row) key.
                 this.tiles[tileCoord] = Tuple.Create(theImage, tileSize);
@@ -165,7 +167,7 @@ namespace OSX
         {
             // Throws if the id has no icon yet.
             var location = playerIcons[playerId].Frame.Location;
-            location = new CGPoint(-location.X, -location.Y);
+            location = new CGPoint(this.Bounds.X + this.Bounds.Width / 2 - location.X, this.Bounds.Y + this.Bounds.Height / 2 - location.Y);
             var scanRect = new CGRect(location.X, location.Y, 5, 5);
             scanRect = this.CenterScanRect(scanRect);
             this.TranslateOriginToPoint(scanRect.Location);
@@ -322,6 +324,8 @@ namespace OSX
 
                 teleportPlayer(playerId);
             }
+            // A drop ends without DraggingExited, so the flag is cleared for the next drag.
+            this.draggingCursorIsOverThisView = false;
         }
 
         private void teleportAll()

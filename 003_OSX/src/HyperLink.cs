@@ -13,7 +13,7 @@ namespace OSX { // We had to name it HyperLink because Apple already used the na
 	public class Hyperlink : NSTextField 
 	{
 		// I tried using NSColorSpace but it doesn't support Gray so I'm making everything gray here
-		private nfloat col = 100.0f;
+		private nfloat col = 100.0f / 255.0f;
 		const int defaultFont = 22;
 		/// <summary>
 		/// Used when the field is loaded from a nib or storyboard under the registered name

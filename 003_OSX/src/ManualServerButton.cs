@@ -115,6 +115,9 @@ namespace OSX {
 		public override void ViewDidMoveToSuperview()
 		{
 			base.ViewDidMoveToSuperview();
+			// The handler and parts are made once; removing or re-adding the button keeps them.
+			if (topLineField != null)
+				return;
 
 			// Because mac's .net has a bug that renders the action field into nil
 			Activated += delegate(object sender, EventArgs e) {

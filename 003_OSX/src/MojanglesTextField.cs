@@ -8,12 +8,12 @@ namespace OSX
     [Register("MojanglesTextField")]
     public class MojanglesTextField : NSTextField
     {
-        nfloat col=100f;
+        nfloat col=100f/255f;
 
         public MojanglesTextField(IntPtr handle) : base(handle)
         {
             this.Font = NSFont.FromFontName("Mojangles", 22);
-            // NSColor.FromRgb takes components from 0 to 1, and 100 is outside that range.
+            // NSColor.FromRgb takes components from 0 to 1, so 100 of 255 is written as a fraction.
             TextColor = NSColor.FromRgb(col, col, col);
         }
         public MojanglesTextField(CoreGraphics.CGRect rect, int pointSize = 22) : base(rect)

@@ -121,9 +121,8 @@ namespace OSX
 				listItems.Add (playerElement);
 				playerListView.AddSubview (playerElement);
 
-				// Measured after AddSubview so the visible width reflects the row's placement in
-				// the list.
-				var rightItemX = (float)playerElement.VisibleRect().Width;  
+				// The row's own width, so rows scrolled out of view place the icon the same way.
+				var rightItemX = (float)playerElement.Frame.Width;  
 
 				if (info.Abilitites.Muted) {
 					// mute icon is at the right of the text element

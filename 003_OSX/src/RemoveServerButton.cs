@@ -10,12 +10,13 @@ namespace OSX
 
 		#region NSView Overrides
 		/// <summary>
-		/// The click handler and image are added on each move to a superview, so re-parenting
-		/// duplicates them.
+		/// The click handler and image are added on the first move to a superview only.
 		/// </summary>
 		public override void ViewDidMoveToSuperview()
 		{
 			base.ViewDidMoveToSuperview();
+			if (redXImageView != null)
+				return;
 			Activated += (sender, e) => Clicked(this, new ServerSelectedEventArgs(UniqueName));
 			// Red X image inset 7 points inside the button, 40x40.
 			redXImageView = new NSImageView(new CGRect(7, 7, 40, 40));

@@ -445,9 +445,10 @@ namespace OSX
 					SetAllButtonsEnablement (this.View, false);
 					connectionPopupButton.Hidden = true;
 					break;
-				// Success hides the popup without re-enabling buttons.
+				// Success hides the popup and enables the buttons again.
 				case ConnectStatus.Connected:
 					connectionPopup.Hidden = true;
+					SetAllButtonsEnablement (this.View, true);
 					break;
 				
 				case ConnectStatus.ThisOutOfDate:

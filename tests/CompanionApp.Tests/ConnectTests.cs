@@ -107,6 +107,13 @@ namespace CompanionApp.Tests
                 harness.Platform.OnMain(() => list.RemoveExternal(saved));
                 Assert.Empty(list.Externals);
                 Assert.Equal("", File.ReadAllText(Path.Combine(CompanionApp.Appdata, "external_servers.txt")));
+
+                // Selecting it after its removal fails at once, and the next selection is taken.
+                for (int i = 1; i <= 2; i++)
+                {
+                    harness.Platform.OnMain(() => list.Select(ThisMachine));
+                    Assert.True(Harness.Eventually(() => list.Progress.Count(s => s == ConnectStatus.FailedToRequest) == i));
+                }
             }
         }
 
